@@ -14,13 +14,19 @@ internal sealed class Sandbox : IDisposable
     public const string AppPaths = "SOFTWARE/Microsoft/Windows/CurrentVersion/App Paths/OUTLOOK.EXE";
     public const string Wow6432AppPaths = "SOFTWARE/WOW6432Node/Microsoft/Windows/CurrentVersion/App Paths/OUTLOOK.EXE";
 
-    public string Root { get; } = Directory.CreateTempSubdirectory("braderio-").FullName;
+    public Sandbox()
+    {
+        Root = Directory.CreateTempSubdirectory("braderio-").FullName;
+        Work = Directory.CreateDirectory(Path.Combine(Root, "work")).FullName;
+    }
+
+    public string Root { get; }
 
     public string Registry => Path.Combine(Root, "registry");
 
     public string DataHome => Path.Combine(Root, "data");
 
-    public string Work => Directory.CreateDirectory(Path.Combine(Root, "work")).FullName;
+    public string Work { get; }
 
     /// <summary>Creates an empty OUTLOOK.EXE in a folder below Root and returns its full path.</summary>
     public string AddOutlook(string folder)
