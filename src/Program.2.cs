@@ -1,7 +1,3 @@
-using System.Security.Principal;
-using System.Text.Json;
-using Microsoft.Win32;
-
 namespace BradeRio
 {
     internal sealed record CliOptions(string? EmailAddress, string? DisplayName, string? ReportPath)
